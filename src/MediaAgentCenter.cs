@@ -1,6 +1,4 @@
 using CommonLib;
-using DllDasherWrapper;
-using DllTranscoderWrapper;
 using System;
 using System.Collections.Generic;
 using System.Linq;

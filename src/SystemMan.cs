@@ -10,8 +10,6 @@ using CommonLib.Control;
 using CommonLib.Event;
 using CommonLib.IManager;
 
-using DasherWrapper;
-using TranscoderWrapper;
 
 
 namespace DllSystemMan
