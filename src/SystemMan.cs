@@ -269,12 +269,12 @@ namespace DllSystemMan
                             if (unit != null)
                             {
                                 // The channel's time zone decides the DST flag: the wall-clock
-                                // fields are wrapped as a UTC DateTime only to query
+                                // fields are read as the channel's own time to query
                                 // IsDaylightSavingTime, so each end of the range is flagged on its
                                 // own and a search spanning a DST switch can carry different flags
                                 // for start and end. Without a matching channel the flags are left
                                 // as the client sent them.
-                                DateTime dtStart = new DateTime(stime.m_tStart.wYear, stime.m_tStart.wMonth, stime.m_tStart.wDay, stime.m_tStart.wHour, stime.m_tStart.wMinute, stime.m_tStart.wSecond, DateTimeKind.Utc);
+                                DateTime dtStart = new DateTime(stime.m_tStart.wYear, stime.m_tStart.wMonth, stime.m_tStart.wDay, stime.m_tStart.wHour, stime.m_tStart.wMinute, stime.m_tStart.wSecond, DateTimeKind.Unspecified);
                                 if (unit.m_TimeZone.IsDaylightSavingTime(dtStart))
                                 {
                                     stime.m_tStart.bDST = 1;    //enable DST
@@ -284,7 +284,7 @@ namespace DllSystemMan
                                     stime.m_tStart.bDST = 0;    //disable DST
                                 }
 
-                                DateTime dtEnd = new DateTime(stime.m_tEnd.wYear, stime.m_tEnd.wMonth, stime.m_tEnd.wDay, stime.m_tEnd.wHour, stime.m_tEnd.wMinute, stime.m_tEnd.wSecond, DateTimeKind.Utc);
+                                DateTime dtEnd = new DateTime(stime.m_tEnd.wYear, stime.m_tEnd.wMonth, stime.m_tEnd.wDay, stime.m_tEnd.wHour, stime.m_tEnd.wMinute, stime.m_tEnd.wSecond, DateTimeKind.Unspecified);
                                 if (unit.m_TimeZone.IsDaylightSavingTime(dtEnd))
                                 {
                                     stime.m_tEnd.bDST = 1;    //enable DST
