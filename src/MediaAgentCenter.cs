@@ -37,16 +37,16 @@ namespace DllSystemMan
 					{
 						m_dicMediaAgentUuid.Add(mediaAgent.m_CamUuid,new List<uint>());
 					}
-					List<uint> lstUuid=m_dicMediaAgentUuid[mediaAgent.m_CamUuid];
+					List<uint> lstAgentMid=m_dicMediaAgentUuid[mediaAgent.m_CamUuid];
 					// List.Find returns 0 when nothing matches, so this duplicate check assumes
 					// agent ids are never 0.
-					uint tmp=lstUuid.Find((uint item)=>
+					uint nFoundMid=lstAgentMid.Find((uint item)=>
 					{
 						return item==mediaAgent.m_nAgentMID;
 					});
-					if(tmp==0)
+					if(nFoundMid==0)
 					{
-						lstUuid.Add(mediaAgent.m_nAgentMID);
+						lstAgentMid.Add(mediaAgent.m_nAgentMID);
 					}
 				}
 			}
@@ -69,10 +69,10 @@ namespace DllSystemMan
 
 				if(mediaAgent!=null && m_dicMediaAgentUuid.ContainsKey(mediaAgent.m_CamUuid))
 				{
-					List<uint> lstUuid=m_dicMediaAgentUuid[mediaAgent.m_CamUuid];
+					List<uint> lstAgentMid=m_dicMediaAgentUuid[mediaAgent.m_CamUuid];
 					// The camera entry stays even when its list becomes empty. After that, the
 					// camera lookup returns an empty list rather than null.
-					lstUuid.Remove(nAgentMid);
+					lstAgentMid.Remove(nAgentMid);
 				}
 			}
 		}
