@@ -98,8 +98,7 @@ namespace DllSystemMan
             RequestObj req = new RequestObj(REQ_TYPE.SERVICE_START);
             Req_ServiceStart(req);
 
-            ThreadStart obj = new ThreadStart(ThreadGetAutoAbsPtz);
-            m_AutoAbsPtzThread = new Thread(obj);
+            m_AutoAbsPtzThread = new Thread(ThreadGetAutoAbsPtz);
             // The flag is set before Start so the poller loop does not see false and exit at once.
             m_bAutoAbsPtzThread = true;
             m_AutoAbsPtzThread.Name = "GetAutoAbsPtz";
